@@ -1542,8 +1542,8 @@ namespace TELID280_3Da_EvalTool
                         // max 500 and min −200 give an offset of 50, so the range becomes
                         // −250..550.
                         double offset = Math.Abs(max) > Math.Abs(min) ? Math.Abs(max) * 0.10 : Math.Abs(min) * 0.10;
-                        max = max > 0 ? max + offset : max - offset;
-                        min = min > 0 ? min + offset : min - offset;
+                        max = max + offset;
+                        min = min - offset;
                     }
 
                     string telid = "";
