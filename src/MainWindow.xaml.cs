@@ -50,7 +50,7 @@ namespace TELID280_3Da_EvalTool
         private List<byte> m_ReadBytes;
         /// <summary>
         /// Sequence number (byte 3) of the last accepted data block. The next block is accepted
-        /// only if its number is exactly one higher.
+        /// only if its number is exactly one higher, wrapping from 255 to 0.
         /// </summary>
         private byte m_LastBlockReceived;
         private Brush m_DefaultProgressBarBrush = null;
@@ -671,11 +671,12 @@ namespace TELID280_3Da_EvalTool
                                 {
                                     // Bit 0 of byte 1 marks the first data block of a run. For any
                                     // other block, byte 3 must be exactly one more than the last
-                                    // accepted sequence number, otherwise the block is dropped so
-                                    // that a repeated or skipped read does not duplicate data.
+                                    // accepted sequence number (255 is followed by 0), otherwise the
+                                    // block is dropped so that a repeated or skipped read does not
+                                    // duplicate data.
                                     if ((m_SramData[1] & 0x01) == 0)
                                     {
-                                        if (m_SramData[3] != (m_LastBlockReceived + 1))
+                                        if (m_SramData[3] != (byte)(m_LastBlockReceived + 1))
                                         {
                                             // Missed a packet, do not duplicate data
                                             return;
