@@ -697,8 +697,8 @@ namespace TELID280_3Da_EvalTool
                                     {
                                         // last data block
                                         CancelCommunication();
-                                        DataReadCompleted();
                                         SetStatusLabel("Completed", false, false);
+                                        DataReadCompleted();
                                         SetLoadDataProgressBarValue(100, 100);
                                     }
                                     else if (m_ProfileParamBlockReceived)
