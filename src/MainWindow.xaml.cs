@@ -532,12 +532,12 @@ namespace TELID280_3Da_EvalTool
                                     if (m_ProfileSelection != null)
                                     {
                                         m_ProfileSelection.AddProfileDataBytes(e.Data.GetRange(1, e.Data.Count - 1).ToArray());
-                                    }
 
-                                    // Progress is driven by ProfileSelection's own byte count,
-                                    // which is independent of the number of queued
-                                    // READ_PROFILE_DATA commands.
-                                    SetLoadDataProgressBarValue(m_ProfileSelection.BytesRead, m_ProfileSelection.TotalToRead);
+                                        // Progress is driven by ProfileSelection's own byte count,
+                                        // which is independent of the number of queued
+                                        // READ_PROFILE_DATA commands.
+                                        SetLoadDataProgressBarValue(m_ProfileSelection.BytesRead, m_ProfileSelection.TotalToRead);
+                                    }
                                 }
                                 break;
                             }
