@@ -765,7 +765,7 @@ namespace TELID280_3Da_EvalTool
                                         textBlock_Range.Text = string.Format("±{0}g",prof.Range_g);
                                         textBlock_MeasMode.Text = "Mode: ";
                                         // Values other than 0..3 leave the label as just "Mode: ".
-                                        switch (prof.ModeByteDummy)
+                                        switch (prof.ModeByte)
                                         {
                                             case 0:
                                                 textBlock_MeasMode.Text += "Individual";

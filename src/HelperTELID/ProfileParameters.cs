@@ -38,7 +38,7 @@ namespace TELID280_3Da_EvalTool.HelperTELID
     {
         public string ProfileName;
         public byte UnitByte;
-        public byte ModeByteDummy;
+        public byte ModeByte;
         public double SampleRate_Hz;
         public byte ResolutionByte;
         public double Range_g;
@@ -86,7 +86,7 @@ namespace TELID280_3Da_EvalTool.HelperTELID
             Array.Copy(_profileBytes, _profileName, _profileName.Length);
             ProfileName = ASCII.FromByteArray(_profileName);
             UnitByte = _profileBytes[16];
-            ModeByteDummy = _profileBytes[17];
+            ModeByte = _profileBytes[17];
 
             // sample rate (Hz)
             switch (_profileBytes[23])
