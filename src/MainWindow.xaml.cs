@@ -333,10 +333,10 @@ namespace TELID280_3Da_EvalTool
                             if (m_StartUp == true)
                             {
                                 //Display in the main window the Reader Id obtained
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     label_ReaderId.Text = string.Format("Reader ID: {0}", e.readerIDAsInteger);
-                                }));
+                                });
 
                                 //---Set to the reader specific information and settings
                                 List<Command> cmdList = new List<Command>
@@ -410,10 +410,10 @@ namespace TELID280_3Da_EvalTool
                             {
                                 //e.Data is the UID
                                 //Display on the main window the UID found;
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     textBlock_Uid.Text = HEXString.FromByteArray(e.Data.ToArray());
-                                }));
+                                });
 
                                 Ntag5Found();
                                 break;
@@ -422,10 +422,10 @@ namespace TELID280_3Da_EvalTool
                             {
                                 //e.Data is the UID
                                 //Display on the main window the UID found;
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     textBlock_Uid.Text = HEXString.FromByteArray(e.Data.ToArray());
-                                }));
+                                });
 
                                 Ntag5FoundToConfigure(e.Data.ToArray());
                                 break;
@@ -491,10 +491,10 @@ namespace TELID280_3Da_EvalTool
                                     string uid = m_ProfileSelection.MssUid;
                                     if(uid != null)
                                     {
-                                        this.Dispatcher.Invoke((Action)(() =>
+                                        this.Dispatcher.Invoke(() =>
                                         {
                                             textBlock_Uid.Text = uid;
-                                        }));
+                                        });
                                     }
                                 }
                                 break;
@@ -751,7 +751,7 @@ namespace TELID280_3Da_EvalTool
                                     double duration = prof.GetMeasurementDuration_ms();
                                     StartMeasureProgressBarStoryboard(duration);
 
-                                    this.Dispatcher.Invoke((Action)(() =>
+                                    this.Dispatcher.Invoke(() =>
                                     {
                                         if(string.IsNullOrEmpty(mssUid) == false)
                                         {
@@ -829,7 +829,7 @@ namespace TELID280_3Da_EvalTool
                                         }
                                         textBlock_NumMeas.Text = string.Format("{0} Measurements",prof.NumMeasurementPerAxis);
                                         textBlock_SampleRate.Text = string.Format("{0} Hz",prof.SampleRate_Hz);
-                                    }));
+                                    });
                                 }
                                 break;
                             }
@@ -1205,7 +1205,7 @@ namespace TELID280_3Da_EvalTool
                 if (mi.Header.StatusByte != 0)
                 {
                     Tracer.WriteLine(string.Format("Status Byte:0x{0:X2}", mi.Header.StatusByte));
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         SetStatusLabel("Config error!", false, true);
                         // A nonzero status byte in the measurement header means the tag ran a
@@ -1215,7 +1215,7 @@ namespace TELID280_3Da_EvalTool
                         // the method.
                         MessageBox.Show(this, "There seems to be a problem with the selected mode/profile");
                         SetStartButtonsEnabled(true);
-                    }));
+                    });
                     return;
                 }
 
@@ -1300,7 +1300,7 @@ namespace TELID280_3Da_EvalTool
                         SetStartButtonsEnabled(true);
 
                         string telidSingle = "";
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             textBlock_MeasValue1.Text = measTextXYZ_Axis + measTextXYZ_Values;
                             textBlock_MeasValue1.Visibility = Visibility.Visible;
@@ -1377,7 +1377,7 @@ namespace TELID280_3Da_EvalTool
                             {
                                 textBlock_Extra.Text = string.Format("Shift = {0}", mi.ProcessInfo.ShiftValue);
                             }
-                        }));
+                        });
                         return;
                     }
 
@@ -1548,7 +1548,7 @@ namespace TELID280_3Da_EvalTool
                     }
 
                     string telid = "";
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
 
                         if (string.IsNullOrEmpty(tbX) == false)
@@ -1691,7 +1691,7 @@ namespace TELID280_3Da_EvalTool
                             path_Arrow.Visibility = System.Windows.Visibility.Visible;
                         }
                         telid = textBlock_Uid.Text;
-                    }));
+                    });
 
                     // Runs after the dispatcher call returns, so telid holds the UID text read on
                     // the UI thread.
@@ -1723,7 +1723,7 @@ namespace TELID280_3Da_EvalTool
                     }
 
                     string telid = "";
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
 
                         if (string.IsNullOrEmpty(tbFft) == false)
@@ -1804,7 +1804,7 @@ namespace TELID280_3Da_EvalTool
                         {
                             textBlock_Extra.Text = string.Format("Shift = {0}", mi.ProcessInfo.ShiftValue);
                         }
-                    }));
+                    });
 
                     bool success = LogWriter.SaveLog_Fft(telid, m_ReaderID, lst_frequencies.ToArray(), lst_amplitudes.ToArray(), mi.RealSampleRate_Hz, mi.MeasParam.Range_g,mi.MeasParam.AxisByte);
                     Tracer.WriteLine("Log file saved: " + success.ToString());
@@ -1814,7 +1814,7 @@ namespace TELID280_3Da_EvalTool
                 if (mi.RotationSpeedMeasurement != null)
                 {
                     string telid = "";
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         textBlock_MeasValue1.Text = string.Format("{0:0} rpm", mi.RotationSpeedMeasurement.Value_RPM);
                         textBlock_MeasValue1.Visibility = Visibility.Visible;
@@ -1884,7 +1884,7 @@ namespace TELID280_3Da_EvalTool
                         {
                             textBlock_Extra.Text = string.Format("Shift = {0}", mi.ProcessInfo.ShiftValue);
                         }
-                    }));
+                    });
                 }
                 SetStatusLabel("Completed", false, false);
             }
@@ -1926,7 +1926,7 @@ namespace TELID280_3Da_EvalTool
             }
 
             // Ask the user for the profile desired
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 SetStartButtonsEnabled(true);
                 SetLoadDataProgressBarValue(100, 100);
@@ -1985,7 +1985,7 @@ namespace TELID280_3Da_EvalTool
                     SetStatusLabel("---", false, false);
                     SetLoadDataProgressBarValue(0, 100);
                 }
-            }));
+            });
         }
 
         /// <summary>
@@ -2005,7 +2005,7 @@ namespace TELID280_3Da_EvalTool
             //set ProgressBar to value 0 and do animation after 0.05sec
             if ((measurementDuration - 50) > 0)
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     if (progressBar_WAIT.Maximum != 100)
                     {
@@ -2027,12 +2027,12 @@ namespace TELID280_3Da_EvalTool
                     };
                     timerRefresh.Start();
 
-                }));
+                });
             }
             //set ProgressBar to value 100
             else
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     if (progressBar_WAIT.Maximum != 100)
                     {
@@ -2042,7 +2042,7 @@ namespace TELID280_3Da_EvalTool
                     SetStatusLabel("Measuring...", true, false);
                     label_MeasDuration.Text = string.Format("Total: {0}s", (measurementDuration / 1000));
 
-                }));
+                });
             }
         }
 
@@ -2053,7 +2053,7 @@ namespace TELID280_3Da_EvalTool
         /// </summary>
         public void SetLoadDataProgressBarValue(int _value, int _maximum)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 if (progressBar_LoadData.Maximum != _maximum)
                 {
@@ -2075,7 +2075,7 @@ namespace TELID280_3Da_EvalTool
                 {
                     label_LoadDataPercentage.Text = "";
                 }
-            }));
+            });
         }
 
         /// <summary>
@@ -2084,7 +2084,7 @@ namespace TELID280_3Da_EvalTool
         /// </summary>
         public void SetStartButtonsEnabled(bool _enabled)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 button_Start.IsEnabled = _enabled;
                 button_Program.IsEnabled = _enabled;
@@ -2102,7 +2102,7 @@ namespace TELID280_3Da_EvalTool
                 {
                     buttonStartup_Start.Focus();
                 }
-            }));
+            });
         }
 
         /// <summary>
@@ -2111,7 +2111,7 @@ namespace TELID280_3Da_EvalTool
         /// </summary>
         public void SetStatusLabel(string _text, bool _warning, bool _error)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 if ((_warning == false) && (_error == false))
                 {
@@ -2134,12 +2134,12 @@ namespace TELID280_3Da_EvalTool
 
                 label_Status.Text = _text;
 
-            }));
+            });
         }
 
         private void ClearControls()
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 //remove the old lineGraphs
                 List<LineGraph> lgList = new List<LineGraph>();
@@ -2214,7 +2214,7 @@ namespace TELID280_3Da_EvalTool
 
                 textBlock_Extra.Text = "";
 
-            }));
+            });
         }
     }
 }
