@@ -1242,32 +1242,20 @@ namespace TELID280_3Da_EvalTool
                         mi.AccMeasurement.ValuesAxisR_Point.Count < 2 &&
                         mi.AccMeasurement.ValuesAxisT_Point.Count < 2)
                     {
-                        string measTextXYZ = "";
                         string measTextXYZ_Axis = "[";
                         string measTextXYZ_Values = "{";
                         if (mi.AccMeasurement.ValuesAxisX_Point.Count > 0)
                         {
-                            measTextXYZ += string.Format("x = {0}mg", Math.Round( mi.AccMeasurement.ValuesAxisX_Point[0].ValueY,0));
                             measTextXYZ_Axis += "x,";
                             measTextXYZ_Values += string.Format("{0}, ", Math.Round(mi.AccMeasurement.ValuesAxisX_Point[0].ValueY, 0));
                         }
                         if (mi.AccMeasurement.ValuesAxisY_Point.Count > 0)
                         {
-                            if (string.IsNullOrEmpty(measTextXYZ) == false)
-                            {
-                                measTextXYZ += ", ";
-                            }
-                            measTextXYZ += string.Format("y = {0}mg", Math.Round(mi.AccMeasurement.ValuesAxisY_Point[0].ValueY, 0));
                             measTextXYZ_Axis += "y,";
                             measTextXYZ_Values += string.Format("{0}, ", Math.Round(mi.AccMeasurement.ValuesAxisY_Point[0].ValueY, 0));
                         }
                         if (mi.AccMeasurement.ValuesAxisZ_Point.Count > 0)
                         {
-                            if (string.IsNullOrEmpty(measTextXYZ) == false)
-                            {
-                                measTextXYZ += ", ";
-                            }
-                            measTextXYZ += string.Format("z = {0}mg", Math.Round(mi.AccMeasurement.ValuesAxisZ_Point[0].ValueY, 0));
                             measTextXYZ_Axis += "z,";
                             measTextXYZ_Values += string.Format("{0}, ", Math.Round(mi.AccMeasurement.ValuesAxisZ_Point[0].ValueY, 0));
                         }
@@ -1299,7 +1287,6 @@ namespace TELID280_3Da_EvalTool
 
                         SetStartButtonsEnabled(true);
 
-                        string telidSingle = "";
                         this.Dispatcher.Invoke(() =>
                         {
                             textBlock_MeasValue1.Text = measTextXYZ_Axis + measTextXYZ_Values;
@@ -1371,7 +1358,6 @@ namespace TELID280_3Da_EvalTool
                             {
                                 path_Arrow.Visibility = System.Windows.Visibility.Visible;
                             }
-                            telidSingle = textBlock_Uid.Text;
 
                             if (Platform.IsMSSComputer)
                             {
@@ -1813,7 +1799,6 @@ namespace TELID280_3Da_EvalTool
                 // Rotation speed is shown as text only and is not logged.
                 if (mi.RotationSpeedMeasurement != null)
                 {
-                    string telid = "";
                     this.Dispatcher.Invoke(() =>
                     {
                         textBlock_MeasValue1.Text = string.Format("{0:0} rpm", mi.RotationSpeedMeasurement.Value_RPM);
@@ -1878,7 +1863,6 @@ namespace TELID280_3Da_EvalTool
                         {
                             path_Arrow.Visibility = System.Windows.Visibility.Visible;
                         }
-                        telid = textBlock_Uid.Text;
 
                         if (Platform.IsMSSComputer)
                         {
