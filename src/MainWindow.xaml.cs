@@ -437,7 +437,7 @@ namespace TELID280_3Da_EvalTool
                                 // are 0 and byte 4 is 1. Only then are the GET_RANDOM and password
                                 // commands queued before the profile reads. Count is checked
                                 // first, so the indexes are in range.
-                                if ((e.Data.Count >= 5) && (e.Data[0] == 0) && (e.Data[3] == 0) & (e.Data[4] == 1))
+                                if ((e.Data.Count >= 5) && (e.Data[0] == 0) && (e.Data[3] == 0) && (e.Data[4] == 1))
                                 {
                                     performSetPassword = true;
                                 }
